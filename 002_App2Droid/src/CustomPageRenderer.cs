@@ -1,0 +1,28 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Android.Graphics;
+
+using Android.Content;
+using Android.Graphics.Drawables;
+using Android.Views;
+using Android.Widget;
+using Android.Support.V4.View;
+using Xamarin.Forms.Platform.Android.AppCompat;
+
+using App2.Droid;
+
+
+[assembly: ExportRenderer(typeof(App2.CustomPage), typeof(CustomPageRenderer))]
+namespace App2.Droid
+{
+    /// <summary>
+    /// With only a private constructor, the renderer system cannot create this type through a
+    /// public constructor.
+    /// </summary>
+    public class CustomPageRenderer : Xamarin.Forms.Platform.Android.PageRenderer
+    {
+        private CustomPageRenderer()
+        {
+        }
+    }
+}
