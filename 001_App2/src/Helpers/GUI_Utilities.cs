@@ -7,9 +7,9 @@ namespace App2.Helpers
             if (Freq == 0) {
                 return "0";
             }
-            // Freq is in hundredths, e.g. 10150 gives "101.50"; the remainder is not zero-padded,
-            // so 10105 gives "101.5".
-            return (Freq / 100).ToString() + "." + (Freq % 100);
+            // Freq is in hundredths, e.g. 10150 gives "101.50"; the remainder is zero-padded,
+            // so 10105 gives "101.05".
+            return (Freq / 100).ToString() + "." + (Freq % 100).ToString("00");
         }
     }
 }

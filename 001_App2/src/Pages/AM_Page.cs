@@ -1,4 +1,3 @@
-using CustomRenderer;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

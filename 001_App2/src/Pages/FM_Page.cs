@@ -1,6 +1,4 @@
-using App2.Config;
 using App2.ViewModels;
-using CustomEffects;
 using System.Net.Http;
 using System.Resources;
 using System.Runtime.CompilerServices;

@@ -1,6 +1,4 @@
-using App2.Controls;
 using App2.Pages;
-using CustomEffects;
 using FFImageLoading.Forms;
 using System;
 using System.Threading.Tasks;
