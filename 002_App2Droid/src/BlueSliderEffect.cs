@@ -4,6 +4,7 @@ using Android.Graphics.Drawables;
 using Android.Widget;
 using Android.Graphics;
 
+[assembly: ResolutionGroupName("CustomEffects")]
 [assembly: ExportEffect(typeof(App2.Droid.BlueSliderEffect), "BlueSliderEffect")]
 
 namespace App2.Droid

@@ -1,5 +1,7 @@
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(App2.Droid.BluetoothDependency))]
+
 namespace App2.Droid
 {
     public class BluetoothDependency : BluetoothDep

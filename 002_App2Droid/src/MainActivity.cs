@@ -19,7 +19,7 @@ namespace App2.Droid
     /// NoHistory removes the activity once it leaves the screen; handling size and orientation
     /// changes keeps it from being recreated.
     /// </summary>
-    [Activity(Label = "QUARIREX | MediaBox", Icon = "@drawable/AppIcon", Theme = "@style/MainTheme", MainLauncher = false, NoHistory = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, ScreenOrientation = ScreenOrientation.Landscape)]
+    [Activity(Label = "QUARIREX | MediaBox", Icon = "@drawable/AppIcon", Theme = "@style/MainTheme", MainLauncher = true, NoHistory = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, ScreenOrientation = ScreenOrientation.Landscape)]
     public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
     {
         /// <summary>
