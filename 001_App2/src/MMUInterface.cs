@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -79,8 +80,8 @@ namespace App2
 
         public void initialReadOut()
         {
-            deviceDataSource = AudioSourceSelection.NOSource;
             startupPending = true;
+            linkWasUp = true;
             MMMU_Command_t[] readOut = {
                 MMMU_Command_t.MMU_ExtDiagSession, MMMU_Command_t.MMU_GetVersionData, MMMU_Command_t.MMU_GetOpData,
                 MMMU_Command_t.MMU_GetEQ_BASS, MMMU_Command_t.MMU_GetEQ_MIDDLE, MMMU_Command_t.MMU_GetEQ_HIGH,
@@ -137,8 +138,6 @@ namespace App2
 
         private bool connectivityTimer_Tick()
         {
-            if (currentApp.BTconnected)
-                linkWasUp = true;
             if ((linkWasUp && !currentApp.BTconnected) || currentApp.ShowDisconnectedScreen)
             {
                 linkWasUp = false;
@@ -505,9 +504,9 @@ namespace App2
         {
             TabPageHolder tabs = currentApp._TabPageHolder;
             IReadOnlyList<Page> stack = tabs.Navigation.NavigationStack;
-            if (isFM && tabs._FMStationPage != null && ((IList<Page>)stack).Contains(tabs._FMStationPage))
+            if (isFM && tabs._FMStationPage != null && stack.Contains(tabs._FMStationPage))
                 tabs._FMStationPage.drawStations(names, frequencies);
-            if (!isFM && tabs._AMStationPage != null && ((IList<Page>)stack).Contains(tabs._AMStationPage))
+            if (!isFM && tabs._AMStationPage != null && stack.Contains(tabs._AMStationPage))
                 tabs._AMStationPage.drawStations(frequencies);
         }
 

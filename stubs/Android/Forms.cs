@@ -108,7 +108,7 @@ namespace Xamarin.Forms
 
         public IIsolatedStorageFile GetUserStoreForApplication()
         {
-            throw new NotSupportedException();
+            return new AppStorage();
         }
 
         public void OpenUriAction(Uri uri)
@@ -146,6 +146,46 @@ namespace Xamarin.Forms
             lock (timers)
                 timers.Add(timer);
             timer.Change(interval, interval);
+        }
+
+        /// <summary>
+        /// The app's own storage, a folder in the temp folder.
+        /// </summary>
+        class AppStorage : IIsolatedStorageFile
+        {
+            private static readonly string root = Path.Combine(Path.GetTempPath(), "app2-storage");
+
+            public Task CreateDirectoryAsync(string path)
+            {
+                Directory.CreateDirectory(Path.Combine(root, path));
+                return Task.CompletedTask;
+            }
+
+            public Task<bool> GetDirectoryExistsAsync(string path)
+            {
+                return Task.FromResult(Directory.Exists(Path.Combine(root, path)));
+            }
+
+            public Task<bool> GetFileExistsAsync(string path)
+            {
+                return Task.FromResult(File.Exists(Path.Combine(root, path)));
+            }
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path)
+            {
+                return Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Path.Combine(root, path))));
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access)
+            {
+                return OpenFileAsync(path, mode, access, FileShare.Read);
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(root, path)));
+                return Task.FromResult<Stream>(new FileStream(Path.Combine(root, path), mode, access, share));
+            }
         }
 
         class MainThreadTicker : Ticker

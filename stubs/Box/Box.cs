@@ -161,7 +161,7 @@ namespace Box
                 {
                     client = listener.AcceptTcpClient();
                 }
-                catch (SocketException)
+                catch (Exception)
                 {
                     return;
                 }

@@ -60,7 +60,7 @@ namespace WebServices
                     {
                         client = listener.AcceptTcpClient();
                     }
-                    catch (SocketException)
+                    catch (Exception)
                     {
                         return;
                     }
