@@ -25,7 +25,9 @@ namespace App2.Tests
     public class Running : IDisposable
     {
         public static MediaBox TheBox;
-        public static int BoxPort;
+        public static int BoxPort, WebPort;
+        public static CoverServer Web;
+        public static WebData WebAnswers = JsonSerializer.Deserialize<WebData>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "web.json")));
         public static string Prefs = Path.Combine(Path.GetTempPath(), "app2-tests-" + Guid.NewGuid() + ".txt");
 
         public Running()
@@ -33,9 +35,10 @@ namespace App2.Tests
             BoxPort = freePort();
             TheBox = new MediaBox(BoxState.load(Path.Combine(AppContext.BaseDirectory, "box.json")));
             TheBox.Start(BoxPort);
-            int webPort = freePort();
-            new CoverServer(JsonSerializer.Deserialize<WebData>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "web.json")))).Start(webPort);
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + webPort);
+            WebPort = freePort();
+            Web = new CoverServer(WebAnswers);
+            Web.Start(WebPort);
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + WebPort);
             Environment.SetEnvironmentVariable("STUB_BT_BOXES", "00:1A:7D:00:00:02=127.0.0.1:" + freePort() + ",00:1A:7D:00:00:01=127.0.0.1:" + BoxPort);
             Environment.SetEnvironmentVariable("STUB_PREFS", Prefs);
             new Thread(() => Android.App.Launcher.Run(typeof(App2.Droid.MainActivity).Assembly)) { IsBackground = true }.Start();
