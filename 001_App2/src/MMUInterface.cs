@@ -327,6 +327,11 @@ namespace App2
             TabPageHolder tabs = currentApp._TabPageHolder;
             switch (cmd)
             {
+                // The source the user chose is the box's source once acknowledged.
+                case MMMU_Command_t.MMU_SOURCE_AM: deviceDataSource = AudioSourceSelection.AMMode; break;
+                case MMMU_Command_t.MMU_SOURCE_FM: deviceDataSource = AudioSourceSelection.FMMode; break;
+                case MMMU_Command_t.MMU_SOURCE_MP3: deviceDataSource = AudioSourceSelection.MP3; break;
+                case MMMU_Command_t.MMU_SOURCE_BT: deviceDataSource = AudioSourceSelection.Bluetooth; break;
                 case MMMU_Command_t.MMU_StoreFMPresetStation:
                 case MMMU_Command_t.MMU_RemoveFMPresetStation:
                     if (cmd == MMMU_Command_t.MMU_StoreFMPresetStation && m.Length > 3 && tabs._FMStationPage != null)

@@ -119,13 +119,14 @@ namespace App2.Tests
         public void Update_flag_keeps_the_box_value_out_until_the_write_is_acknowledged_and_box_values_are_not_sent_back()
         {
             EqualizerPage eq = Tabs._EqualizerPage;
-            main(() => { eq.sld_Bass.Value = 1; Mmu.disableBassUpdate = true; });
-            waitFor(() => box(s => s.Eq.Bass) == 1, "the bass written");
+            int first = main(() => eq.sld_Bass.Value == 1 ? 2 : 1);
+            main(() => eq.sld_Bass.Value = first);
+            waitFor(() => box(s => s.Eq.Bass) == first && !Mmu.disableBassUpdate, "the bass written and acknowledged");
             main(() => Mmu.disableBassUpdate = true);
             box(s => s.Eq.Bass = 9);
             main(() => Mmu.addItemToCommandOrder(MMMU_Command_t.MMU_GetEQ_BASS, false, false));
             Thread.Sleep(1500);
-            Assert.Equal(1, main(() => eq.sld_Bass.Value));
+            Assert.Equal(first, main(() => eq.sld_Bass.Value));
 
             main(() => eq.sld_Bass.Value = 4);
             waitFor(() => box(s => s.Eq.Bass) == 4 && !Mmu.disableBassUpdate, "the write acknowledged");
