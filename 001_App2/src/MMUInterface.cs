@@ -32,15 +32,14 @@ namespace App2
         public bool disableFaderUpdate, disableBalanceUpdate, disableMP3ShuffleUpdate, disableMP3RepeatUpdate;
 
         public bool mp3IsPlaying, BTIsPlaying, deviceDataMp3ShuffleActive, deviceDataMp3RepeatActive;
-        public bool deviceDataMuteActive;
         /// <summary>
         /// BT answers counted since the user toggled play; the box's state shows from the second.
         /// </summary>
         public int SetBTPlayState;
 
-        public AudioSourceSelection deviceDataSource = AudioSourceSelection.NOSource;
-        public MMU_DataSendStat sendStat = MMU_DataSendStat.idle;
-
+        private AudioSourceSelection deviceDataSource = AudioSourceSelection.NOSource;
+        private MMU_DataSendStat sendStat = MMU_DataSendStat.idle;
+        private bool deviceDataMuteActive;
         private App currentApp;
         private BluetoothDep bluetooth;
         private List<MMMU_Command_t> commandOrder = new List<MMMU_Command_t>();
@@ -424,18 +423,10 @@ namespace App2
 
             if (!disableVolUpdate)
             {
-                tabs._FM_Page.fmVolSlider.ValueChanged -= tabs._FM_Page.OnFMvolSliderValueChanged;
-                FM_Page._FMViewModel.MasterVolume = volume;
-                tabs._FM_Page.fmVolSlider.ValueChanged += tabs._FM_Page.OnFMvolSliderValueChanged;
-                tabs._AM_Page.amVolSlider.ValueChanged -= tabs._AM_Page.OnAMvolSliderValueChanged;
-                tabs._AM_Page.amVolSlider.Value = volume;
-                tabs._AM_Page.amVolSlider.ValueChanged += tabs._AM_Page.OnAMvolSliderValueChanged;
-                tabs._USB_Page.mp3VolSlider.ValueChanged -= tabs._USB_Page.OnMp3volSliderValueChanged;
-                tabs._USB_Page.mp3VolSliderUpdateValue(volume);
-                tabs._USB_Page.mp3VolSlider.ValueChanged += tabs._USB_Page.OnMp3volSliderValueChanged;
-                tabs._BT_Page.BTVolSlider.ValueChanged -= tabs._BT_Page.OnbtvolSliderValueChanged;
-                tabs._BT_Page.btVolSliderUpdateValue(volume);
-                tabs._BT_Page.BTVolSlider.ValueChanged += tabs._BT_Page.OnbtvolSliderValueChanged;
+                setFromBox(tabs._FM_Page.fmVolSlider, tabs._FM_Page.OnFMvolSliderValueChanged, () => FM_Page._FMViewModel.MasterVolume = volume);
+                setFromBox(tabs._AM_Page.amVolSlider, tabs._AM_Page.OnAMvolSliderValueChanged, () => tabs._AM_Page.amVolSlider.Value = volume);
+                setFromBox(tabs._USB_Page.mp3VolSlider, tabs._USB_Page.OnMp3volSliderValueChanged, () => tabs._USB_Page.mp3VolSliderUpdateValue(volume));
+                setFromBox(tabs._BT_Page.BTVolSlider, tabs._BT_Page.OnbtvolSliderValueChanged, () => tabs._BT_Page.btVolSliderUpdateValue(volume));
             }
             tabs._FM_Page.changeVolMuteIcon(mute, deviceDataMuteActive);
             tabs._AM_Page.changeVolMuteIcon(mute, deviceDataMuteActive);
@@ -456,6 +447,17 @@ namespace App2
                 startupPending = false;
                 currentApp.switchStartupScreen();
             }
+        }
+
+        /// <summary>
+        /// Sets a control to the box's value with the page's handler detached, so that the value
+        /// is not sent back to the box.
+        /// </summary>
+        private static void setFromBox(Slider slider, EventHandler<ValueChangedEventArgs> handler, Action set)
+        {
+            slider.ValueChanged -= handler;
+            set();
+            slider.ValueChanged += handler;
         }
 
         private static string formatTime(int seconds)
@@ -524,23 +526,17 @@ namespace App2
                 case MMU_MsgIDs.EQ_BASS:
                     if (disableBassUpdate) return;
                     deviceDataEQ_BASS = value;
-                    eq.sld_Bass.ValueChanged -= eq.OnBassSliderValueChanged;
-                    eq.sld_Bass.Value = value;
-                    eq.sld_Bass.ValueChanged += eq.OnBassSliderValueChanged;
+                    setFromBox(eq.sld_Bass, eq.OnBassSliderValueChanged, () => eq.sld_Bass.Value = value);
                     break;
                 case MMU_MsgIDs.EQ_MIDDLE:
                     if (disableMiddleUpdate) return;
                     deviceDataEQ_MIDDLE = value;
-                    eq.sld_Middle.ValueChanged -= eq.OnMiddleSliderValueChanged;
-                    eq.sld_Middle.Value = value;
-                    eq.sld_Middle.ValueChanged += eq.OnMiddleSliderValueChanged;
+                    setFromBox(eq.sld_Middle, eq.OnMiddleSliderValueChanged, () => eq.sld_Middle.Value = value);
                     break;
                 case MMU_MsgIDs.EQ_HIGH:
                     if (disableHighUpdate) return;
                     deviceDataEQ_HIGH = value;
-                    eq.sld_High.ValueChanged -= eq.OnHighSliderValueChanged;
-                    eq.sld_High.Value = value;
-                    eq.sld_High.ValueChanged += eq.OnHighSliderValueChanged;
+                    setFromBox(eq.sld_High, eq.OnHighSliderValueChanged, () => eq.sld_High.Value = value);
                     break;
                 case MMU_MsgIDs.EQ_LOUD:
                     if (disableLoudUpdate) return;
@@ -554,16 +550,12 @@ namespace App2
                     if (!disableBalanceUpdate)
                     {
                         deviceDataEQ_BALANCE = value;
-                        eq.sld_Balance.ValueChanged -= eq.OnBalanceSliderValueChanged;
-                        eq.sld_Balance.Value = value;
-                        eq.sld_Balance.ValueChanged += eq.OnBalanceSliderValueChanged;
+                        setFromBox(eq.sld_Balance, eq.OnBalanceSliderValueChanged, () => eq.sld_Balance.Value = value);
                     }
                     if (!disableFaderUpdate)
                     {
                         deviceDataEQ_FADER = (sbyte)d[1];
-                        eq.sld_Fader.ValueChanged -= eq.OnFaderSliderValueChanged;
-                        eq.sld_Fader.Value = (sbyte)d[1];
-                        eq.sld_Fader.ValueChanged += eq.OnFaderSliderValueChanged;
+                        setFromBox(eq.sld_Fader, eq.OnFaderSliderValueChanged, () => eq.sld_Fader.Value = deviceDataEQ_FADER);
                     }
                     break;
             }
