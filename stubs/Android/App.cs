@@ -58,11 +58,6 @@ namespace Android.App
             queue.CompleteAdding();
         }
 
-        public static bool HasEnded
-        {
-            get { return queue.IsCompleted; }
-        }
-
         internal static void Run()
         {
             Thread = Thread.CurrentThread;
@@ -207,11 +202,6 @@ namespace Android.Content
             return null;
         }
 
-        public void SendBroadcast(Intent intent)
-        {
-            broadcast(intent);
-        }
-
         /// <summary>
         /// Delivers intent on the main thread to every receiver registered for its action.
         /// </summary>
@@ -292,7 +282,6 @@ namespace Android.Content
     {
         ISharedPreferencesEditor PutString(string key, string value);
         void Apply();
-        bool Commit();
     }
 
     public interface ISharedPreferences
@@ -336,13 +325,7 @@ namespace Android.Content
 
         public void Apply()
         {
-            Commit();
-        }
-
-        public bool Commit()
-        {
             File.WriteAllLines(path, values.Select(v => v.Key + "=" + v.Value));
-            return true;
         }
     }
 }
@@ -359,7 +342,6 @@ namespace Android.Content.PM
     public enum ScreenOrientation
     {
         Landscape = 0,
-        Portrait = 1,
     }
 }
 

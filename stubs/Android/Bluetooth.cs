@@ -18,25 +18,18 @@ namespace Android.Bluetooth
     public enum State
     {
         Disconnected = 0,
-        Connecting = 1,
         Connected = 2,
-        Disconnecting = 3,
         Off = 10,
-        TurningOn = 11,
         On = 12,
-        TurningOff = 13,
     }
 
     public enum Bond
     {
-        None = 10,
-        Bonding = 11,
         Bonded = 12,
     }
 
     public enum ProfileType
     {
-        Headset = 1,
         A2dp = 2,
     }
 
@@ -147,7 +140,7 @@ namespace Android.Bluetooth
         }
     }
 
-    public class BluetoothSocket : IDisposable
+    public class BluetoothSocket
     {
         private readonly string endpoint;
         private TcpClient client;
@@ -196,11 +189,6 @@ namespace Android.Bluetooth
             closed = true;
             if (client != null)
                 client.Close();
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
 
         /// <summary>
