@@ -68,7 +68,7 @@ namespace Xamarin.Forms
 
         public Ticker CreateTicker()
         {
-            return new MainThreadTicker();
+            throw new NotSupportedException("no animations on this host");
         }
 
         public Assembly[] GetAssemblies()
@@ -185,21 +185,6 @@ namespace Xamarin.Forms
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(root, path)));
                 return Task.FromResult<Stream>(new FileStream(Path.Combine(root, path), mode, access, share));
-            }
-        }
-
-        class MainThreadTicker : Ticker
-        {
-            private Timer timer;
-
-            protected override void EnableTimer()
-            {
-                timer = new Timer(_ => MainThread.Post(() => SendSignals()), null, 16, 16);
-            }
-
-            protected override void DisableTimer()
-            {
-                timer?.Dispose();
             }
         }
     }
