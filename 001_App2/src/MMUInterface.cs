@@ -45,7 +45,7 @@ namespace App2
         private List<MMMU_Command_t> commandOrder = new List<MMMU_Command_t>();
         private MMMU_Command_t actualCommand;
         private DateTime sentAt, lastPoll;
-        private bool linkWasUp, startupPending;
+        private bool linkWasUp, startupPending, readOutQueued;
         private List<string> fmStationNames = new List<string>();
 
         // ISO-TP reassembly of a multi-frame answer.
@@ -89,6 +89,8 @@ namespace App2
                 MMMU_Command_t.MMU_GetPresentAMStationFrequencies };
             foreach (MMMU_Command_t cmd in readOut)
                 addItemToCommandOrder(cmd, false, false);
+            lock (commandOrder)
+                readOutQueued = true;
         }
 
         public void checkAndRunRecTask()
@@ -99,11 +101,13 @@ namespace App2
 
         private bool sendTimer_Tick()
         {
-            if (!currentApp.BTconnected)
-                return true;
             MMMU_Command_t cmd;
             lock (commandOrder)
             {
+                // After a connect nothing is sent until initialReadOut has queued the whole read-out.
+                readOutQueued &= currentApp.BTconnected;
+                if (!readOutQueued)
+                    return true;
                 if (sendStat == MMU_DataSendStat.waitForResponse)
                 {
                     if (DateTime.Now - sentAt < TimeSpan.FromSeconds(1))
