@@ -206,14 +206,14 @@ namespace App2
             try
             {
                 // The artist is quoted as a phrase (%22 ... %22) while the album is a loose term.
-                // HtmlDecode turns entities such as &amp; back into characters; it does not
-                // URL-encode, so spaces and reserved characters reach the Uri as they are.
-                uri = "http://musicbrainz.org/ws/2/release?query=artist:%22" + System.Net.WebUtility.HtmlDecode(Interpret) 
-                    + "%22%20AND%20release:" + System.Net.WebUtility.HtmlDecode(Album);
+                // HtmlDecode turns entities such as &amp; back into characters, and EscapeDataString
+                // encodes them for the query, so &, # and + stay part of the names.
+                uri = "http://musicbrainz.org/ws/2/release?query=artist:%22" + Uri.EscapeDataString(System.Net.WebUtility.HtmlDecode(Interpret)) 
+                    + "%22%20AND%20release:" + Uri.EscapeDataString(System.Net.WebUtility.HtmlDecode(Album));
 
                 HttpClientHandler _httpHandler;
                 _httpHandler = new HttpClientHandler();
-                HttpClient _httpClient = new HttpClient(_httpHandler);
+                using HttpClient _httpClient = new HttpClient(_httpHandler);
          
                 _httpClient.DefaultRequestHeaders.UserAgent.Add(System.Net.Http.Headers.ProductInfoHeaderValue.Parse("QUARIREX.MediaBox"));
                 // The two-second limit applies to each request, so five passes can take over ten
@@ -225,7 +225,7 @@ namespace App2
                     // A fresh request message is built on each pass because an HttpRequestMessage
                     // cannot be sent twice.
                     HttpRequestMessage httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, finalUri);
-                    HttpResponseMessage httpResponseMessage = await _httpClient.SendAsync(httpRequestMessage);
+                    using HttpResponseMessage httpResponseMessage = await _httpClient.SendAsync(httpRequestMessage);
                     string result = await httpResponseMessage.Content.ReadAsStringAsync();
 
                     counter++;
@@ -239,8 +239,9 @@ namespace App2
                     await Task.Delay(200);
 
                     // The check runs only after a read, so at most five requests are parsed; the
-                    // sixth pass throws "Server Busy" before its body is inspected.
-                    if (result.IndexOf("error") > 0)
+                    // sixth pass throws "Server Busy" before its body is inspected. Only an error
+                    // element counts, not the word error in a title.
+                    if (result.IndexOf("<error") > 0)
                         continue;
                     
 
@@ -284,18 +285,17 @@ namespace App2
         private static async Task<string> getArtistID(string Artist)
         {
             string result = "";
-            String uri = "http://musicbrainz.org/ws/2/artist?query=\"" + System.Net.WebUtility.HtmlDecode(Artist) + "\"";
+            String uri = "http://musicbrainz.org/ws/2/artist?query=\"" + Uri.EscapeDataString(System.Net.WebUtility.HtmlDecode(Artist)) + "\"";
 
-            HttpClient _httpClient = new HttpClient(new HttpClientHandler());
+            using HttpClient _httpClient = new HttpClient(new HttpClientHandler());
             
             _httpClient.DefaultRequestHeaders.UserAgent.Add(System.Net.Http.Headers.ProductInfoHeaderValue.Parse("QUARIREX.MediaBox"));
             _httpClient.Timeout = new TimeSpan(0, 0, 1);    
             HttpRequestMessage httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, new Uri(uri));
-            HttpResponseMessage httpResponseMessage = await _httpClient.SendAsync(httpRequestMessage);
+            using HttpResponseMessage httpResponseMessage = await _httpClient.SendAsync(httpRequestMessage);
             result = await httpResponseMessage.Content.ReadAsStringAsync();
-            // FirstOrDefault yields null when no artist element exists, and FirstAttribute on it
-            // then throws NullReferenceException.
-            string id = XDocument.Parse(result).Descendants().FirstOrDefault(p => p.Name.LocalName == "artist").FirstAttribute.Value;
+            // FirstOrDefault yields null when no artist element exists, and the id is then null.
+            string id = XDocument.Parse(result).Descendants().FirstOrDefault(p => p.Name.LocalName == "artist")?.FirstAttribute.Value;
             return id;
         }
 
@@ -303,11 +303,14 @@ namespace App2
         {
             String uri = "http://coverartarchive.org/release/" + id + "/";
  
-            HttpClient _httpClient = new HttpClient(new HttpClientHandler());
+            using HttpClient _httpClient = new HttpClient(new HttpClientHandler());
             _httpClient.DefaultRequestHeaders.UserAgent.Add(System.Net.Http.Headers.ProductInfoHeaderValue.Parse("QUARIREX.MediaBox"));
             _httpClient.Timeout = new TimeSpan(0, 0, 1);            
             HttpRequestMessage httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, new Uri(uri));
-            HttpResponseMessage httpResponseMessage = await _httpClient.SendAsync(httpRequestMessage);
+            using HttpResponseMessage httpResponseMessage = await _httpClient.SendAsync(httpRequestMessage);
+            // A release without cover art is answered with not found: no image, as for an empty list.
+            if (httpResponseMessage.StatusCode == System.Net.HttpStatusCode.NotFound)
+                return "";
             string result = await httpResponseMessage.Content.ReadAsStringAsync();
 
             string json = result;

@@ -1,8 +1,8 @@
 // Stand-in for the two web services that CoverProcessor asks (the release search and the cover
 // archive): an HTTP server on loopback that the app reaches as its HTTP proxy, so the addresses
 // in App.cs stay. It answers release searches (XML) and cover lists (JSON) from web.json and
-// serves the thumbnails it hands out. Settings: WEB_PORT (default 7080), WEB_DATA (default
-// web.json beside the program).
+// serves the thumbnails it hands out; a release marked NoCover has no cover art (not found).
+// Settings: WEB_PORT (default 7080), WEB_DATA (default web.json beside the program).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,6 +21,7 @@ namespace WebServices
         public string Artist { get; set; }
         public string Album { get; set; }
         public string Id { get; set; }
+        public bool NoCover { get; set; }
     }
 
     public class WebData
@@ -107,7 +108,7 @@ namespace WebServices
             type = "application/xml";
             if (uri.AbsolutePath == "/ws/2/release")
             {
-                Match query = Regex.Match(Uri.UnescapeDataString(uri.Query), "artist:\"(.*)\" AND release:(.*)$");
+                Match query = Regex.Match(System.Web.HttpUtility.ParseQueryString(uri.Query)["query"] ?? "", "artist:\"(.*)\" AND release:(.*)$");
                 Release release = data.Releases.FirstOrDefault(r => query.Success
                     && r.Artist.Equals(query.Groups[1].Value, StringComparison.OrdinalIgnoreCase)
                     && r.Album.Equals(query.Groups[2].Value, StringComparison.OrdinalIgnoreCase));
@@ -116,7 +117,7 @@ namespace WebServices
                 return Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"UTF-8\"?><metadata xmlns=\"http://musicbrainz.org/ns/mmd-2.0#\">" + list + "</metadata>");
             }
             Match cover = Regex.Match(uri.AbsolutePath, "^/release/([^/]+)/(front-250.png)?$");
-            if (!cover.Success || !data.Releases.Any(r => r.Id == cover.Groups[1].Value))
+            if (!cover.Success || !data.Releases.Any(r => r.Id == cover.Groups[1].Value && !r.NoCover))
                 return null;
             if (cover.Groups[2].Success)
             {

@@ -8,6 +8,7 @@ using App2.Helpers;
 using App2.Pages;
 using Android.Support.Design.Widget;
 using Box;
+using WebServices;
 using Xamarin.Forms;
 using Xunit;
 using static App2.Tests.Running;
@@ -166,10 +167,16 @@ namespace App2.Tests
             tap(usb.imgBtn_sendCMD_MP3_Play);
             waitFor(() => box(s => s.Usb.Playing) && file(usb.imgBtn_sendCMD_MP3_Play.Source) == "pause_high.png", "playing");
             waitFor(() => usb.lab_deviceData_MP3TrackPlayTime.Text != "0:00" && usb.mp3TrackSlider.Value > 0, "the time running");
+            Func<string[]> icons = () => new[] { file(usb.imgBtn_sendCMD_MP3_Shuffle.Source), file(usb.imgBtn_sendCMD_MP3_Repeat.Source) };
+            // A tap shows the requested state at once, before the box answers.
             tap(usb.imgBtn_sendCMD_MP3_Shuffle);
             tap(usb.imgBtn_sendCMD_MP3_Repeat);
-            waitFor(() => box(s => s.Usb.Shuffle && s.Usb.Repeat) && file(usb.imgBtn_sendCMD_MP3_Shuffle.Source) == "shuffle_active_high.png"
-                && file(usb.imgBtn_sendCMD_MP3_Repeat.Source) == "repeat_active_high.png", "shuffle and repeat on");
+            Assert.Equal(new[] { "shuffle_active_high.png", "repeat_active_high.png" }, main(icons));
+            waitFor(() => box(s => s.Usb.Shuffle && s.Usb.Repeat) && icons().SequenceEqual(new[] { "shuffle_active_high.png", "repeat_active_high.png" }), "shuffle and repeat on");
+            tap(usb.imgBtn_sendCMD_MP3_Shuffle);
+            tap(usb.imgBtn_sendCMD_MP3_Repeat);
+            Assert.Equal(new[] { "shuffle_high.png", "repeat_high.png" }, main(icons));
+            waitFor(() => !box(s => s.Usb.Shuffle || s.Usb.Repeat), "shuffle and repeat off");
             tap(image(usb, "next_high"));
             waitFor(() => usb.lab_deviceData_MP3TitleName.Text == "Track 2", "the next track");
             tap(image(usb, "prev_high"));
@@ -208,6 +215,22 @@ namespace App2.Tests
                 == "http://coverartarchive.org/release/2b4b6c5e-4e0c-4b48-9a1c-0f1e2d3c4b5a/front-250.png", "the cover of Kind of Blue");
             box(s => s.Usb.Index = 1);
             waitFor(() => file(Tabs._USB_Page.AlbumCover.Source) == "placeholder.png", "the placeholder for no match");
+
+            // Names with & and the word error find their release; one without cover art shows the
+            // placeholder and is not asked again.
+            Release release = new Release { Artist = "Simon & Garfunkel", Album = "Trial and error", Id = "5d6e7f80-1a2b-4c3d-8e9f-a0b1c2d3e4f5", NoCover = true };
+            WebAnswers.Releases.Add(release);
+            int third = box(s => { s.Usb.Tracks.Add(new Track { Artist = release.Artist, Album = release.Album, Title = "Track 3", Length = 100 }); return s.Usb.Index = s.Usb.Tracks.Count - 1; });
+            waitFor(() => Tabs._USB_Page.lab_deviceData_MP3ArtistName.Text == release.Artist, "the third track");
+            Thread.Sleep(1500);
+            release.NoCover = false;
+            Thread.Sleep(1500);
+            Assert.Equal("placeholder.png", main(() => file(Tabs._USB_Page.AlbumCover.Source)));
+            box(s => s.Usb.Index = 0);
+            waitFor(() => Tabs._USB_Page.AlbumCover.Source is UriImageSource, "the cover of Kind of Blue");
+            box(s => s.Usb.Index = third);
+            waitFor(() => (Tabs._USB_Page.AlbumCover.Source as UriImageSource)?.Uri.ToString()
+                == "http://coverartarchive.org/release/" + release.Id + "/front-250.png", "the cover of the third track");
         }
 
         [Fact]

@@ -3,8 +3,8 @@ using Xamarin.Forms;
 namespace App2.Helpers
 {
     /// <summary>
-    /// Horizontal scroller whose children sit in one horizontal StackLayout; IntContent must be set
-    /// as Content before items show.
+    /// Horizontal scroller whose children sit in one horizontal StackLayout, IntContent, which is
+    /// its Content.
     /// </summary>
     class Ticker : ScrollView			     
 	{
@@ -16,6 +16,7 @@ namespace App2.Helpers
 			IntContent.VerticalOptions = LayoutOptions.StartAndExpand;
 			IntContent.Orientation = StackOrientation.Horizontal;
 			Orientation = ScrollOrientation.Horizontal;
+			Content = IntContent;
 
 		}
 		public void addChild(View child)

@@ -308,17 +308,19 @@ namespace App2.Pages
                 Command = new Command(() => {
                     if (App._MMUInterface.deviceDataMp3RepeatActive)
                     {//Repeat is on so turn off.
-                        // The flag is raised before the command is queued. The two icon arguments
-                        // always differ, so the guard in changeRepeatIcon lets the icon be
-                        // rewritten straight away, without waiting for the device.
+                        // The flag is raised before the command is queued. The icon shows the
+                        // requested state straight away, without waiting for the device, and the
+                        // box's own state shows again once it has answered.
                         App._MMUInterface.disableMP3RepeatUpdate = true;
-                        changeRepeatIcon(true, false);
+                        App._MMUInterface.deviceDataMp3RepeatActive = false;
+                        changeRepeatIcon(false, true);
                         App._MMUInterface.addItemToCommandOrder(MMMU_Command_t.MMU_MP3_repeat_off, true, true);
                     }
                     else
                     {
                         App._MMUInterface.disableMP3RepeatUpdate = true;
-                        changeRepeatIcon(false, true);
+                        App._MMUInterface.deviceDataMp3RepeatActive = true;
+                        changeRepeatIcon(true, false);
                         App._MMUInterface.addItemToCommandOrder(MMMU_Command_t.MMU_MP3_repeat_on, true, true);
                     }
                 })
@@ -330,16 +332,18 @@ namespace App2.Pages
                 {
                     if (App._MMUInterface.deviceDataMp3ShuffleActive)
                     {//Shuffle is on so turn off.
-                        // As with repeat, the flag is raised first, and the differing arguments
-                        // force the shuffle icon to be rewritten at once.
+                        // As with repeat, the flag is raised first, and the shuffle icon shows the
+                        // requested state at once.
                         App._MMUInterface.disableMP3ShuffleUpdate = true;
-                        changeShuffleIcon(true, false);
+                        App._MMUInterface.deviceDataMp3ShuffleActive = false;
+                        changeShuffleIcon(false, true);
                         App._MMUInterface.addItemToCommandOrder(MMMU_Command_t.MMU_MP3_shuffle_off, true, true);
                     }
                     else
                     {
                         App._MMUInterface.disableMP3ShuffleUpdate = true;
-                        changeShuffleIcon(false , true);
+                        App._MMUInterface.deviceDataMp3ShuffleActive = true;
+                        changeShuffleIcon(true , false);
                         App._MMUInterface.addItemToCommandOrder(MMMU_Command_t.MMU_MP3_shuffle_on, true, true);
                     }
                 })
