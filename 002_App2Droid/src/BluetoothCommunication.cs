@@ -71,9 +71,8 @@ namespace App2.Droid
                     case State.Disconnected:
                         break;
                     case State.Connected:
-                        // adapterState here is the connection state, so the toast shows the state
-                        // name rather than a device name.
-                        Toast.MakeText(context, "Connected to " + adapterState.ToString(), ToastLength.Short).Show(); 
+                        // The toast names the device that connected.
+                        Toast.MakeText(context, "Connected to " + ((BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice)).Name, ToastLength.Short).Show(); 
                         currentApp.BTconnected = true;
                         // Starts the receive loop before the initial read-out so replies to the
                         // read-out are not lost.

@@ -63,8 +63,8 @@ namespace App2.Droid
 
                 Drawable dndrawable = ContextCompat.GetDrawable(this.Context, Resource.Drawable.QUARIREX_Logo);
                 // The logo sits at one ninth of the width, vertically centred; the bottom value is
-                // its height, not top plus height.
-                dndrawable.SetBounds(toolbar.Width / 9, toolbar.Height / 2 - dndrawable.IntrinsicHeight / 2, (toolbar.Width / 9) + dndrawable.IntrinsicWidth, (dndrawable.IntrinsicHeight));
+                // its top plus its height.
+                dndrawable.SetBounds(toolbar.Width / 9, toolbar.Height / 2 - dndrawable.IntrinsicHeight / 2, (toolbar.Width / 9) + dndrawable.IntrinsicWidth, (toolbar.Height / 2 - dndrawable.IntrinsicHeight / 2) + dndrawable.IntrinsicHeight);
                 dndrawable.Draw(canvasb);
                 this.mDrawable = new BitmapDrawable(this.Resources, bitmapb);
             }

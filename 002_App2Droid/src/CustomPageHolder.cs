@@ -57,10 +57,9 @@ namespace App2.Droid
                 this.GenericMotion += this.HandleGenericMotion;
                 this.Touch += this.HandleTouch;
 
-
-                _listener.actualElement = (PresetItemLayout)e.NewElement;
-
             }
+            // A reused renderer acts on its new row.
+            _listener.actualElement = (PresetItemLayout)e.NewElement;
 
         }
 

@@ -16,12 +16,11 @@ using App2.Droid;
 namespace App2.Droid
 {
     /// <summary>
-    /// With only a private constructor, the renderer system cannot create this type through a
-    /// public constructor.
+    /// The public constructor lets the renderer system create this type for a CustomPage.
     /// </summary>
     public class CustomPageRenderer : Xamarin.Forms.Platform.Android.PageRenderer
     {
-        private CustomPageRenderer()
+        public CustomPageRenderer()
         {
         }
     }

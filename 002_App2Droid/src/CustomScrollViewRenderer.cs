@@ -29,15 +29,15 @@ namespace App2.Droid
         {
             base.OnElementChanged(e);
 
-            // Set up only for the first element; a replaced element keeps its old handlers.
-            if (e.OldElement != null || this.Element == null)
-            {
-                return;
-            }
-
+            // A replaced element loses its handler and the new element gets it.
             if (e.OldElement != null)
             {
                 e.OldElement.PropertyChanged -= OnElementPropertyChanged;
+            }
+
+            if (this.Element == null)
+            {
+                return;
             }
 
             e.NewElement.PropertyChanged += OnElementPropertyChanged;

@@ -25,6 +25,8 @@ namespace App2.Droid
         {
             base.OnElementChanged(e);
 
+            if (e.OldElement != null)
+                (e.OldElement as TabPageHolder).USBChanged -= NewElement_USBChanged;
             if (e.NewElement != null)
             {
                 // The view pager is private in the base renderer, so it is read by reflection; a
@@ -36,9 +38,20 @@ namespace App2.Droid
             }
         }
 
+        /// <summary>
+        /// Before the first layout there is no tab view yet; OnLayout then shows the state.
+        /// </summary>
         private void NewElement_USBChanged(object sender, USBStateEventArgs e)
         {
-            setUSBBackground(e.USBState);
+            if (usbTab != null)
+                setUSBBackground(e.USBState);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && newElement != null)
+                newElement.USBChanged -= NewElement_USBChanged;
+            base.Dispose(disposing);
         }
 
         Android.Support.V4.View.ViewPager vp;

@@ -31,6 +31,10 @@ namespace App2.Droid
 
         private static App app1;
         public static MainActivity _mA;
+        /// <summary>
+        /// An enable-Bluetooth request is open; a resume meanwhile does not ask again.
+        /// </summary>
+        private static bool _BTEnableRequested;
 
         private Android.Views.View decorView;
         private int newUiOptions;
@@ -81,6 +85,7 @@ namespace App2.Droid
                 try
                 {
                     StartActivityForResult(enableBTIntent, REQUEST_ENABLE_BT);
+                    _BTEnableRequested = true;
                 }
                 catch (Exception e)
                 {
@@ -107,13 +112,14 @@ namespace App2.Droid
              }
 
 
-            if (!BT_adapt.IsEnabled)
+            if (!BT_adapt.IsEnabled && !_BTEnableRequested)
             {
                 Intent enableBTIntent = new Intent(BluetoothAdapter.ActionRequestEnable);
                 enableBTIntent.AddFlags(ActivityFlags.ReorderToFront);
                 MMUInterface.connectivityTimer = 1;
                 // 1 equals REQUEST_ENABLE_BT, so the result is handled in OnActivityResult.
                 _mA.StartActivityForResult(enableBTIntent, 1);
+                _BTEnableRequested = true;
                 app1.ShowDisconnectedScreen = true;         
             }
 
@@ -126,6 +132,7 @@ namespace App2.Droid
 
             if (requestCode == REQUEST_ENABLE_BT)      
             {      
+                _BTEnableRequested = false;
                 if ((int)resultCode == (int)Result.Ok)
                 {
 

@@ -77,7 +77,7 @@ namespace Android.App
 
     /// <summary>
     /// The host's part of a start: creates the MainLauncher activity, resumes it, gives it focus
-    /// and runs the main thread until the app ends.
+    /// (also when OnCreate has opened a request) and runs the main thread until the app ends.
     /// </summary>
     public static class Launcher
     {
@@ -113,8 +113,7 @@ namespace Android.App
         internal void create()
         {
             OnCreate(null);
-            if (pendingRequests == 0)
-                resume();
+            resume();
         }
 
         internal void resume()

@@ -303,7 +303,8 @@ namespace App2.Tests
             using (System.Diagnostics.Process app = launch(new Dictionary<string, string> { { "STUB_BT_ON", "0" }, { "STUB_BT_BOXES", "00:1A:7D:00:00:03=127.0.0.1:" + port } }))
             {
                 expectLine(app, "Request: turn Bluetooth on?");
-                expectLine(app, "Screen: FM_Page");
+                // The resume after the start does not ask a second time.
+                Assert.DoesNotContain("Request: turn Bluetooth on?", expectLine(app, "Screen: FM_Page"));
                 app.Kill();
             }
             other.Stop();
@@ -324,6 +325,7 @@ namespace App2.Tests
             waitFor(() => Tabs.isUSBEnabled, "the USB tab enabled");
 
             Assert.IsType<BlueSliderEffect>(main(() => Effect.Resolve("CustomEffects.BlueSliderEffect")));
+            Assert.IsType<CustomPageRenderer>(Activator.CreateInstance(Xamarin.Forms.Internals.Registrar.Registered.GetHandlerTypeForObject(main(() => new CustomPage()))));
             PresetItemLayout row = main(() => new PresetItemLayout(true));
             FancyGestureListener listener = new FancyGestureListener { actualElement = row };
             main(() => listener.OnScroll(new Android.Views.MotionEvent(), new Android.Views.MotionEvent(), 25, 0));

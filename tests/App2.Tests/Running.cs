@@ -172,17 +172,25 @@ namespace App2.Tests
             return Process.Start(start);
         }
 
-        public static void expectLine(Process process, string line, int seconds = 60)
+        /// <summary>
+        /// Waits for the line and gives the lines printed before it.
+        /// </summary>
+        public static List<string> expectLine(Process process, string line, int seconds = 60)
         {
+            List<string> before = new List<string>();
             Task<bool> found = Task.Run(() =>
             {
                 string read;
                 while ((read = process.StandardOutput.ReadLine()) != null)
+                {
                     if (read.Contains(line))
                         return true;
+                    before.Add(read);
+                }
                 return false;
             });
             Assert.True(found.Wait(TimeSpan.FromSeconds(seconds)) && found.Result, "the app did not print " + line);
+            return before;
         }
     }
 
