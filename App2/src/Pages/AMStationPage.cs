@@ -80,7 +80,7 @@ namespace App2.Pages
 
         public void initStationList()
         {
-            var SongsSection = new TableSection("AM STATION PRESETS");
+            var listOfAMStations = new TableSection("AM STATION PRESETS");
 
             for (int i = 0; i < 12; i++)
             {
@@ -93,7 +93,7 @@ namespace App2.Pages
 
                 ViewCell c = new ViewCell();
                 c.View = layout;
-                SongsSection.Add(c);
+                listOfAMStations.Add(c);
                 presetItems.Add(layout);
                 // A single shared recognizer is attached to every row; the sender in stationTabbed
                 // is the row that was tapped.
@@ -103,7 +103,7 @@ namespace App2.Pages
             //table root
             table.Root = new TableRoot()
             {
-                SongsSection
+                listOfAMStations
             };
         }
 

@@ -198,22 +198,22 @@ namespace App2.Pages {
 				Content = _grid
 			};
 
-			var _frame = new Grid {
+			var _pageGrid = new Grid {
 				VerticalOptions = LayoutOptions.FillAndExpand,
 			};
-			_frame.RowDefinitions.Add(new RowDefinition { Height = new GridLength(75) });
+			_pageGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(75) });
 			// The 420-high row holds the 400-high settings grid with 20 to spare.
-			_frame.RowDefinitions.Add(new RowDefinition { Height = new GridLength(420) });
-			_frame.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-			_frame.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+			_pageGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(420) });
+			_pageGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+			_pageGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 			// An Auto column between two equal Star columns centres the frame horizontally.
-			_frame.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1.0, GridUnitType.Auto) });
-			_frame.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+			_pageGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1.0, GridUnitType.Auto) });
+			_pageGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-			_frame.Children.Add ( frame, 1, 1);
+			_pageGrid.Children.Add ( frame, 1, 1);
 
 			// Build the page.
-			this.Content = _frame;
+			this.Content = _pageGrid;
 
 
 

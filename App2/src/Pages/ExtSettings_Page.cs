@@ -60,7 +60,7 @@ namespace App2.Pages
             Icon = (FileImageSource)"settings.png";
             BackgroundColor = Color.Transparent;
 
-            var viewproperty = new StackLayout
+            var settingsLayout = new StackLayout
             {
                 BackgroundColor = Color.Transparent,
                 Spacing = 0,
@@ -88,7 +88,7 @@ namespace App2.Pages
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 Padding = 0,
                 HasShadow = false,
-                Content = viewproperty
+                Content = settingsLayout
             };
 
             Grid grid = new Grid

@@ -69,12 +69,12 @@ namespace App2.Pages
 		/// </summary>
 		private void stationTabbed(object sender, EventArgs e) {
 			if (addStation) {
-				PresetItemLayout _parentView = ((PresetItemLayout)sender);
-				App._MMUInterface.callFMStationNumber = (byte)_parentView.StationID;
+				PresetItemLayout presetItem = (PresetItemLayout)sender;
+				App._MMUInterface.callFMStationNumber = (byte)presetItem.StationID;
 				App._MMUInterface.addItemToCommandOrder (MMMU_Command_t.MMU_StoreFMPresetStation,true,false);
 			} else {
-				PresetItemLayout _parentView = ((PresetItemLayout)sender);
-				this.CallActualStation (_parentView.StationID);
+				PresetItemLayout presetItem = (PresetItemLayout)sender;
+				this.CallActualStation (presetItem.StationID);
 			}
 		}
 
@@ -153,12 +153,12 @@ namespace App2.Pages
 
 		void ParentView_DeleteBtnSwiped (object sender, EventArgs e)
 		{
-			PresetItemLayout _parentView = ((PresetItemLayout)sender);
+			PresetItemLayout presetItem = (PresetItemLayout)sender;
 
 			// Collapses the delete column on every row except the one just swiped, so at most one
 			// delete button stays open.
 			for (int i = 0; i < 12; i++) {
-				if (this.presetItems [i] != _parentView) {
+				if (this.presetItems [i] != presetItem) {
 					this.presetItems [i].movingCol.Width = 0;
 				}
 			}
@@ -166,8 +166,8 @@ namespace App2.Pages
 
 		void ParentView_Deleted (object sender, EventArgs e)
 		{
-			PresetItemLayout _parentView = ((PresetItemLayout)sender);
-			App._MMUInterface.callFMStationNumber = (byte)_parentView.StationID;
+			PresetItemLayout presetItem = (PresetItemLayout)sender;
+			App._MMUInterface.callFMStationNumber = (byte)presetItem.StationID;
 			App._MMUInterface.addItemToCommandOrder (MMMU_Command_t.MMU_RemoveFMPresetStation,true,false);
 		}
 

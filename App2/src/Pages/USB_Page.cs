@@ -249,7 +249,7 @@ namespace App2.Pages
             }
 
             //USB text label
-            Label lab_prev = new Label
+            Label lab_USB = new Label
             {
                 Text = "USB",
                 HorizontalTextAlignment = TextAlignment.Center,
