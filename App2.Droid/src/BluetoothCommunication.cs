@@ -47,8 +47,8 @@ namespace App2.Droid
                         break;
                     //Verbindung wurde hergestellt
                     case State.On:                      
-                        // Setting the timer to 1 appears to schedule a prompt connectivity check
-                        // by the interface's own timer logic.
+                        // Setting the timer to 1 makes the interface check the link at its next
+                        // tick.
                         MMUInterface.connectivityTimer = 1;
                         break;
                     default:

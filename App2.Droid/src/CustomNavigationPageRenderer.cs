@@ -34,7 +34,6 @@ namespace App2.Droid
             if (bgnd == null)
             {
                 //Bitmap for Background image
-                var p = Parent;
                 var bgndBitmap = global::Android.Graphics.BitmapFactory.DecodeResource(Resources, App2.Droid.Resource.Drawable.Background);
                                     
                 //Resize background image

@@ -25,7 +25,7 @@ namespace App2.Droid
         /// <summary>
         /// Request code matched in OnActivityResult for the enable-Bluetooth dialog.
         /// </summary>
-        private readonly int REQUEST_ENABLE_BT = 1;
+        private const int REQUEST_ENABLE_BT = 1;
 
         private ISharedPreferences preferences;
 
@@ -117,8 +117,8 @@ namespace App2.Droid
                 Intent enableBTIntent = new Intent(BluetoothAdapter.ActionRequestEnable);
                 enableBTIntent.AddFlags(ActivityFlags.ReorderToFront);
                 MMUInterface.connectivityTimer = 1;
-                // 1 equals REQUEST_ENABLE_BT, so the result is handled in OnActivityResult.
-                _mA.StartActivityForResult(enableBTIntent, 1);
+                // The result is handled in OnActivityResult.
+                _mA.StartActivityForResult(enableBTIntent, REQUEST_ENABLE_BT);
                 _BTEnableRequested = true;
                 app1.ShowDisconnectedScreen = true;         
             }
@@ -133,7 +133,7 @@ namespace App2.Droid
             if (requestCode == REQUEST_ENABLE_BT)      
             {      
                 _BTEnableRequested = false;
-                if ((int)resultCode == (int)Result.Ok)
+                if (resultCode == Result.Ok)
                 {
 
                     //Successfull  
@@ -187,8 +187,7 @@ namespace App2.Droid
         
         int ConvertPixelsToDp(float pixelValue)
         {
-            var dp = (int)((pixelValue) / Resources.DisplayMetrics.Density);
-            return dp;
+            return (int)(pixelValue / Resources.DisplayMetrics.Density);
         }
 
 
