@@ -211,9 +211,7 @@ namespace App2
                 uri = "http://musicbrainz.org/ws/2/release?query=artist:%22" + Uri.EscapeDataString(System.Net.WebUtility.HtmlDecode(Interpret)) 
                     + "%22%20AND%20release:" + Uri.EscapeDataString(System.Net.WebUtility.HtmlDecode(Album));
 
-                HttpClientHandler _httpHandler;
-                _httpHandler = new HttpClientHandler();
-                using HttpClient _httpClient = new HttpClient(_httpHandler);
+                using HttpClient _httpClient = new HttpClient(new HttpClientHandler());
          
                 _httpClient.DefaultRequestHeaders.UserAgent.Add(System.Net.Http.Headers.ProductInfoHeaderValue.Parse("QUARIREX.MediaBox"));
                 // The two-second limit applies to each request, so five passes can take over ten
@@ -260,8 +258,7 @@ namespace App2
                     // null.
                     if (id != null && id != "")
                     {
-                        string url = await getAlbumCover(id);
-                        response.imageURL = url;
+                        response.imageURL = await getAlbumCover(id);
                     }
                     return response;
                 }
@@ -284,7 +281,6 @@ namespace App2
 
         private static async Task<string> getArtistID(string Artist)
         {
-            string result = "";
             String uri = "http://musicbrainz.org/ws/2/artist?query=\"" + Uri.EscapeDataString(System.Net.WebUtility.HtmlDecode(Artist)) + "\"";
 
             using HttpClient _httpClient = new HttpClient(new HttpClientHandler());
@@ -293,10 +289,9 @@ namespace App2
             _httpClient.Timeout = new TimeSpan(0, 0, 1);    
             HttpRequestMessage httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, new Uri(uri));
             using HttpResponseMessage httpResponseMessage = await _httpClient.SendAsync(httpRequestMessage);
-            result = await httpResponseMessage.Content.ReadAsStringAsync();
+            string result = await httpResponseMessage.Content.ReadAsStringAsync();
             // FirstOrDefault yields null when no artist element exists, and the id is then null.
-            string id = XDocument.Parse(result).Descendants().FirstOrDefault(p => p.Name.LocalName == "artist")?.FirstAttribute.Value;
-            return id;
+            return XDocument.Parse(result).Descendants().FirstOrDefault(p => p.Name.LocalName == "artist")?.FirstAttribute.Value;
         }
 
         private static async Task<string> getAlbumCover(string id)
@@ -313,16 +308,14 @@ namespace App2
                 return "";
             string result = await httpResponseMessage.Content.ReadAsStringAsync();
 
-            string json = result;
             try
             {
-                var covers = JsonConvert.DeserializeObject<Covers>(json);
+                var covers = JsonConvert.DeserializeObject<Covers>(result);
                 if (covers.images.Count > 0)
                 {
                     // Only the first image's small thumbnail is used, whatever its front or back
                     // flags say.
-                    var cover = covers.images[0].thumbnails.small;
-                    return cover;
+                    return covers.images[0].thumbnails.small;
                 }
             }
             catch (Exception e)

@@ -196,7 +196,7 @@ namespace App2.Pages
                                     // again as an overwrite of an occupied slot; slot 3 becomes 19
                                     // (0x13), keeping the slot in the low four bits, which fits
                                     // all twelve slots (0 to 11).
-                                    App._MMUInterface.callAMStationNumber = (byte)((((byte)App._MMUInterface.callAMStationNumber) | (1 << 4)));
+                                    App._MMUInterface.callAMStationNumber |= (1 << 4);
                                     App._MMUInterface.addItemToCommandOrder(MMMU_Command_t.MMU_StoreAMPresetStation, true, true);
 
                                 }

@@ -224,11 +224,11 @@ namespace App2.Pages
                 },
                 ColumnDefinitions =
                 {
-                    new ColumnDefinition { Width = (GridLength)10 },
-                    new ColumnDefinition { Width = (GridLength)60 },
+                    new ColumnDefinition { Width = 10 },
+                    new ColumnDefinition { Width = 60 },
                     new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star ) },
-                    new ColumnDefinition { Width = (GridLength)60 },
-                    new ColumnDefinition { Width = (GridLength)10 }
+                    new ColumnDefinition { Width = 60 },
+                    new ColumnDefinition { Width = 10 }
                 }
             };
 
@@ -277,10 +277,10 @@ namespace App2.Pages
                 },
                 ColumnDefinitions =
                 {
-                    new ColumnDefinition { Width = (GridLength)18 },
-                    new ColumnDefinition { Width = (GridLength)40 },
+                    new ColumnDefinition { Width = 18 },
+                    new ColumnDefinition { Width = 40 },
                     new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star ) },
-                    new ColumnDefinition { Width = (GridLength)18 },
+                    new ColumnDefinition { Width = 18 },
                 }
             };
 
@@ -332,14 +332,14 @@ namespace App2.Pages
             Content = allStationFreqVolGrid;
 
             // Register for event
-            amVolSlider.ValueChanged += new EventHandler<ValueChangedEventArgs>(OnAMvolSliderValueChanged);
+            amVolSlider.ValueChanged += OnAMvolSliderValueChanged;
         }
 
         /// <summary>
         /// Called for every volume slider change. It sends the slider's value to the device as the
         /// new volume.
         /// </summary>
-        public void OnAMvolSliderValueChanged(System.Object sender, ValueChangedEventArgs e)
+        public void OnAMvolSliderValueChanged(object sender, ValueChangedEventArgs e)
         {
             // The flag is set before the new value is stored and the command is queued.
             // ValueChanged fires for every change to Value, not only for drags, so code that sets
@@ -347,7 +347,7 @@ namespace App2.Pages
             App._MMUInterface.disableVolUpdate = true;
             // The slider range of -30 to 10 fits in SByte. The cast truncates any fractional
             // slider position toward zero, so -12.7 becomes -12.
-            App._MMUInterface.setVolumeToValue = (SByte) e.NewValue;
+            App._MMUInterface.setVolumeToValue = (sbyte)e.NewValue;
             // Queued after setVolumeToValue is assigned, so the command is sent with the value
             // just stored.
             App._MMUInterface.addItemToCommandOrder(MMMU_Command_t.MMU_Volume_SetValue, true, false);
@@ -362,7 +362,7 @@ namespace App2.Pages
             // The division is integer division, done before the result becomes a double, so any
             // remainder is dropped. For example, 52250 gives 522, not 522.5, and the label then
             // reads "522 kHz".
-            System.Double AMTuningFrequencyKiloHertz = AMTuningFrequency / 100;
+            double AMTuningFrequencyKiloHertz = AMTuningFrequency / 100;
             lab_deviceData_AMFrequency.Text = AMTuningFrequencyKiloHertz.ToString() + " kHz";
             // Maps the 522–1620 kHz band onto the slider's 0–100 range. The span is 1620 − 522 =
             // 1098. For example, 522 gives 0, 1071 gives (549 × 100) / 1098 = 50, and 1620 gives

@@ -373,7 +373,7 @@ namespace App2.Pages
         public void OnbtvolSliderValueChanged(object sender, ValueChangedEventArgs e)
         {
             App._MMUInterface.disableVolUpdate = true;
-            App._MMUInterface.setVolumeToValue = (SByte)e.NewValue;
+            App._MMUInterface.setVolumeToValue = (sbyte)e.NewValue;
 
             App._MMUInterface.addItemToCommandOrder(MMMU_Command_t.MMU_Volume_SetValue, true, false);
         }
@@ -392,8 +392,7 @@ namespace App2.Pages
             else
             {
                 // Example: "A", "B", "C" gives "A - B - C" in the scroller.
-                string labeltext = Artist + " - " + Album + " - " + Title;
-                btTextScrollContent.Text = labeltext;
+                btTextScrollContent.Text = Artist + " - " + Album + " - " + Title;
                 // The cover is fetched again only when album or artist changes; a new title on the
                 // same album keeps the current cover. This comparison has to run before the labels
                 // are overwritten below, because the labels hold the previous values.
@@ -507,14 +506,14 @@ namespace App2.Pages
             {
                 if (isPlaying == true)
                 {
-                    if ((((FileImageSource)imgBtn_sendCMD_bt_Play.Source)).File != "pause_high.png")
+                    if (((FileImageSource)imgBtn_sendCMD_bt_Play.Source).File != "pause_high.png")
                     {
                         imgBtn_sendCMD_bt_Play.Source = "pause_high.png";
                     }
                 }
                 else
                 {
-                    if ((((FileImageSource)imgBtn_sendCMD_bt_Play.Source)).File != "play_high.png")
+                    if (((FileImageSource)imgBtn_sendCMD_bt_Play.Source).File != "play_high.png")
                     {
                         imgBtn_sendCMD_bt_Play.Source = "play_high.png";
                     }

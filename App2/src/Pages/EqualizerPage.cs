@@ -31,16 +31,16 @@ namespace App2.Pages {
 		public EqualizerPage () {
 
 			Icon = "settings.png";
-			BackgroundColor = Xamarin.Forms.Color.Transparent;
+			BackgroundColor = Color.Transparent;
 
-			this.lab_title = new Xamarin.Forms.Label {
+			this.lab_title = new Label {
 				Text = "EQUALIZER",
 				HorizontalTextAlignment = TextAlignment.Center,
 				TextColor = Color.FromHex("#FFFFFF"),
 				FontSize = 32,
 				FontFamily = Device.OnPlatform ("Roboto-Thin", "Roboto-Thin.ttf#Roboto-Thin", null),
 			};
-			this.lab_Bass = new Xamarin.Forms.Label {
+			this.lab_Bass = new Label {
 				Text = "Bass",
 				TextColor = Color.FromHex("#FFFFFF"),
 				HeightRequest = 20,
@@ -57,7 +57,7 @@ namespace App2.Pages {
 				Margin = new Thickness(0,15,0,15),
 			};
 
-			this.lab_Fader = new Xamarin.Forms.Label {
+			this.lab_Fader = new Label {
 				Text = "Fader",
 				TextColor = Color.FromHex("#FFFFFF"),
 				HeightRequest = 20,
@@ -73,7 +73,7 @@ namespace App2.Pages {
 				IsEnabled = true,
 			};
 
-			this.lab_Balance = new Xamarin.Forms.Label {
+			this.lab_Balance = new Label {
 				Text = "Balance",
 				TextColor = Color.FromHex("#FFFFFF"),
 				HeightRequest = 20,
@@ -89,7 +89,7 @@ namespace App2.Pages {
 				IsEnabled = true,
 			};
 
-			this.lab_Middle = new Xamarin.Forms.Label {
+			this.lab_Middle = new Label {
 				Text = "Middle",
 				TextColor = Color.FromHex("#FFFFFF"),
 				HeightRequest = 20,
@@ -105,7 +105,7 @@ namespace App2.Pages {
 				IsEnabled = true,
 			};
 
-			this.lab_High = new Xamarin.Forms.Label {
+			this.lab_High = new Label {
 				Text = "High",
 				TextColor = Color.FromHex("#FFFFFF"),
 				HeightRequest = 20,
@@ -121,7 +121,7 @@ namespace App2.Pages {
 				IsEnabled = true,
 			};
 
-			this.lab_Loud = new Xamarin.Forms.Label {
+			this.lab_Loud = new Label {
 				Text = "Loudness",
 				TextColor = Color.FromHex("#FFFFFF"),
 				HeightRequest = 20,
@@ -130,7 +130,7 @@ namespace App2.Pages {
 				FontSize = 12,
 				FontFamily = Device.OnPlatform ("Roboto-Medium", "Roboto-Medium.ttf#Roboto-Medium", null),
 			};
-			this.swt_Loud = new Xamarin.Forms.Switch () {
+			this.swt_Loud = new Switch () {
 				Margin = new Thickness(0),
 				IsToggled = false,
 			};
@@ -233,7 +233,6 @@ namespace App2.Pages {
 
 
 		public void OnBassSliderValueChanged(object sender, ValueChangedEventArgs e) {
-			var slider = (SliderX)sender;
 			// The matching disable...Update flag is set before the value is written and the
 			// command is queued.
 			App._MMUInterface.disableBassUpdate = true;
@@ -243,13 +242,11 @@ namespace App2.Pages {
 			App._MMUInterface.addItemToCommandOrder(MMMU_Command_t.MMU_SetEQ_BASS,true,false);
 		}
 		public void OnMiddleSliderValueChanged(object sender, ValueChangedEventArgs e) {
-			var slider = (SliderX)sender;
 			App._MMUInterface.disableMiddleUpdate = true;
 			App._MMUInterface.deviceDataEQ_MIDDLE = (sbyte)e.NewValue;
 			App._MMUInterface.addItemToCommandOrder(MMMU_Command_t.MMU_SetEQ_MIDDLE,true,false);
 		}
 		public void OnHighSliderValueChanged(object sender, ValueChangedEventArgs e) {
-			var slider = (SliderX)sender;
 			App._MMUInterface.disableHighUpdate = true;
 			App._MMUInterface.deviceDataEQ_HIGH = (sbyte)e.NewValue;
 			App._MMUInterface.addItemToCommandOrder(MMMU_Command_t.MMU_SetEQ_HIGH,true,false);
@@ -266,7 +263,6 @@ namespace App2.Pages {
 		}
 
 		public void OnFaderSliderValueChanged(object sender, ValueChangedEventArgs e) {
-			var slider = (SliderX)sender;
 			App._MMUInterface.disableFaderUpdate = true;
 			App._MMUInterface.deviceDataEQ_FADER = (sbyte)e.NewValue;
 			// Fader and balance share one command, MMU_SetEQ_BALANCE_FADER. Moving either slider
@@ -274,7 +270,6 @@ namespace App2.Pages {
 			App._MMUInterface.addItemToCommandOrder(MMMU_Command_t.MMU_SetEQ_BALANCE_FADER,true,false);
 		}
 		public void OnBalanceSliderValueChanged(object sender, ValueChangedEventArgs e) {
-			var slider = (SliderX)sender;
 			App._MMUInterface.disableBalanceUpdate = true;
 			App._MMUInterface.deviceDataEQ_BALANCE = (sbyte)e.NewValue;
 			App._MMUInterface.addItemToCommandOrder(MMMU_Command_t.MMU_SetEQ_BALANCE_FADER,true,false);

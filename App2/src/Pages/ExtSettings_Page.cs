@@ -57,7 +57,7 @@ namespace App2.Pages
 
 
             Title = "";
-            Icon = (FileImageSource)"settings.png";
+            Icon = "settings.png";
             BackgroundColor = Color.Transparent;
 
             var settingsLayout = new StackLayout

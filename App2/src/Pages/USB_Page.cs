@@ -506,11 +506,8 @@ namespace App2.Pages
             } else
             {
                 // Example: "Band", "Record", "Song" scrolls as "Band - Record - Song".
-                String scrollMe;
                 //Update scroll data
-                scrollMe = Artist + " - " + Album + " - " + Title;
-                //assign the new scrolling text value
-                mp3TextScrollContent.Text = scrollMe;
+                mp3TextScrollContent.Text = Artist + " - " + Album + " - " + Title;
                 
                 //Check if there is different artist name or album name compared to previous
                 if (Album != lab_deviceData_MP3AlbumName.Text || Artist != lab_deviceData_MP3ArtistName.Text)
