@@ -91,8 +91,8 @@ namespace App2.Pages
                 FontFamily = Device.OnPlatform ( "Roboto-Thin", "Roboto-Thin.ttf#Roboto-Thin", null )
             };
 
-            // These texts must stay in step with the 522 and 1098 used in updateAMTuningFrequency.
-            // Otherwise the scale ends will not match the slider's 0 and 100 positions.
+            // These texts must stay in step with the AM band in AppConstants, which
+            // updateAMTuningFrequency maps onto the slider's 0 and 100 positions.
             var label_minAMFreq = new Label
             {
                 Text = "522 kHz",
@@ -368,7 +368,7 @@ namespace App2.Pages
             // 1098. For example, 522 gives 0, 1071 gives (549 × 100) / 1098 = 50, and 1620 gives
             // 100. A frequency outside the band gives a value outside 0–100, which the slider
             // clamps to its range.
-            amFreqSlider.Value = (AMTuningFrequencyKiloHertz - 522) * 100 / 1098;
+            amFreqSlider.Value = (AMTuningFrequencyKiloHertz - AppConstants.AM_LOWER_FREQ) * 100 / (AppConstants.AM_UPPER_FREQ - AppConstants.AM_LOWER_FREQ);
         }
 
         /// <summary>
